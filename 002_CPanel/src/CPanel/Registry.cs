@@ -1,0 +1,4 @@
+internal class Registry
+{
+	static internal System.Collections.Hashtable Entries;
+}
