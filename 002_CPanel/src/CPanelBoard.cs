@@ -952,6 +952,7 @@ namespace Zalmevio
 			if(iData.GetDataPresent(typestr))
 			{
 				MemoryStream mem = (MemoryStream)iData.GetData(typestr);
+				mem.Position = 0;
 				BinaryFormatter fams = new BinaryFormatter();
 				CiItem[] cis = (CiItem[])fams.Deserialize(mem);
 				if(cis.Length>0)

@@ -493,7 +493,7 @@ namespace Zalmevio
 
 			// 曲名/アーティストを入力
 			if (citype == CiTypes.FF_MP3 && ci.Comment == "") {
-				if (CsCiLib32.GetID3TAG(ci.orgFilename, ref tag) == 1) {
+				if (CsCiLib32.GetID3TAG(ci.orgFilename, out tag) == 1) {
 					ci.Comment = string.Format("{0}／{1}",tag.artist,
 																tag.title);
 				}
@@ -1219,7 +1219,7 @@ namespace Zalmevio
 			if (citype == CiTypes.FF_GIF || citype == CiTypes.FF_PNG) {
 				thumblength = 0;
 				int orgbpp = 0;
-				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,ref orgbpp);
+				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,out orgbpp);
 				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
 				IntPtr hbuf = Marshal.AllocHGlobal(7168);
@@ -1284,7 +1284,7 @@ namespace Zalmevio
 			if (citype == CiTypes.FF_GIF || citype == CiTypes.FF_PNG) {
 				thumblength = 0;
 				int orgbpp = 0;
-				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(xcgfile,ref orgbpp);
+				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(xcgfile,out orgbpp);
 				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
 				IntPtr hbuf = Marshal.AllocHGlobal(7168);
@@ -1349,7 +1349,7 @@ namespace Zalmevio
 				thumblength = 0;
 				int orgbpp = 0;
 
-				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,ref orgbpp);
+				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,out orgbpp);
 				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
 				IntPtr hbuf = Marshal.AllocHGlobal(7168);
