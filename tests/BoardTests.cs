@@ -131,7 +131,7 @@ namespace Zalmevio
 			Assert.Equal("delete 1 -1", m_log[m_log.Count - 1]);
 			b.MarkedCItemRemove();
 			Assert.Equal(3, list.Count);
-			Assert.False(list.isExist(list.Item(0).orgFilename.Replace("p0", "p2")));
+			Assert.Equal("p3.jpg", list.Item(1).Title);
 		}
 	}
 }
