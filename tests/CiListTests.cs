@@ -266,6 +266,10 @@ namespace Zalmevio
 			list.Item(2).Comment = "third";
 			CPanelBoard b = Fixture.Board(list, log);
 			b.AttachCItemList(list, 1, 2);
+			// nothing on the clipboard (Mono: no owner, a null data object): Ctrl+V does nothing
+			Clipboard.Clear();
+			Assert.True(Fixture.Key(b, Keys.Control | Keys.V));
+			Assert.DoesNotContain("paste", log);
 			Assert.True(Fixture.Key(b, Keys.Control | Keys.C));
 			string type = typeof(CiItem[]).ToString();
 			Assert.True(b.ClipboardCheck(type));

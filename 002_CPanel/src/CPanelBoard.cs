@@ -942,6 +942,7 @@ namespace Zalmevio
 		public bool ClipboardCheck(string typestr)
 		{
 			IDataObject iData = Clipboard.GetDataObject();
+			if(iData==null)return false;
 			if(iData.GetDataPresent(typestr))
 				return true;
 			return false;
