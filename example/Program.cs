@@ -102,12 +102,14 @@ namespace Zalmevio
 		}
 		private void Board_CItemAdd(object sender)
 		{
-			OpenFileDialog dlg = new OpenFileDialog();
-			dlg.Multiselect = true;
-			if(dlg.ShowDialog(this)!=DialogResult.OK)
-				return;
-			foreach(string fname in dlg.FileNames)
-				m_board.CItemAdd(fname);
+			using(OpenFileDialog dlg = new OpenFileDialog())
+			{
+				dlg.Multiselect = true;
+				if(dlg.ShowDialog(this)!=DialogResult.OK)
+					return;
+				foreach(string fname in dlg.FileNames)
+					m_board.CItemAdd(fname);
+			}
 			Reshow();
 		}
 		private void Board_CItemPaste(object sender)

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Xunit;
 
@@ -63,6 +65,10 @@ namespace Zalmevio
 			Assert.Equal(cat.orgFilename, clone.orgFilename);
 			Assert.Equal("set", clone.Comment);
 			Assert.Equal(1, clone.slideMark[2]);
+			clone.slideMark[2] = 0;							// the clone's marks and thumbnail data are its own
+			clone.bufThumb[0] = 1;
+			Assert.Equal(1, cat.slideMark[2]);
+			Assert.Equal(0, cat.bufThumb[0]);
 			Assert.Null(list.CloneItem(3));
 			list.Clear();
 			Assert.Equal(0, list.Count);
@@ -116,6 +122,7 @@ namespace Zalmevio
 			Assert.Equal(new Size(640, 480), list.isMaxOrgSize(1, 3, 2, 0));	// unmarked only
 			Assert.Equal(new Size(640, 480), list.isMaxOrgSize(3, 1, 0, 0));	// wraps past the end
 			Assert.Equal(new Size(640, 480), list.isMaxOrgSize(2, -1, 0, 0));	// the whole list
+			Assert.Equal(new Size(640, 100), list.isMaxOrgSize(2, 2, 0, 0));	// one item
 			Assert.Equal(new Size(0, 0), list.isMaxOrgSize(-1, 2, 0, 0));
 			Assert.Equal(-1, new CiList().FindMaxWidth(0));
 			Assert.Equal("", new CiList().FindFirstImagefile());
@@ -147,6 +154,7 @@ namespace Zalmevio
 			Assert.Equal("d.jpg", Path.GetFileName(from3[0].orgFilename));
 			Assert.Equal("c.mp3", Path.GetFileName(from3[4].orgFilename));
 			Assert.Equal(2, list.GetCiPlayList(1, 0, 4, 1).Count);	// wraps: e, b
+			Assert.Equal(1, list.GetCiPlayList(0, 0, 2, 2).Count);	// one item
 			Assert.Null(list.GetCiPlayList(1, 2, 0, 5));
 			Assert.Null(list.GetCiPlayList(0, 0, -1, 5));
 		}
@@ -159,7 +167,7 @@ namespace Zalmevio
 			list.Item(1).Comment = "m";
 			list.Item(2).Comment = "x";
 			list.BuildSeqno();
-			Assert.Equal(2, list.Item(2).seqno);
+			Assert.Equal(3, list.Item(2).seqno);
 			list.Sort(0, 0);
 			Assert.Equal("a.mid b.jpg C.png", Names(list));
 			Assert.Equal(2, list.Item(2).sortwkno);
@@ -174,7 +182,7 @@ namespace Zalmevio
 			list.Sort(1, 1);
 			Assert.Equal("C.png b.jpg a.mid", Names(list));
 			list.BuildSeqno();
-			Assert.Equal(0, list.Item(0).seqno);
+			Assert.Equal(1, list.Item(0).seqno);
 		}
 
 		[Fact]
@@ -281,6 +289,22 @@ namespace Zalmevio
 			Assert.Equal("third", cis[1].Comment);
 			Assert.Equal(new Size(96, 96), cis[1].imgThumb.Size);
 			Assert.Null(b.ClipboardGet("Zalmevio.None"));
+			// another type under the format is refused before it is built
+			MemoryStream mem = new MemoryStream();
+			new BinaryFormatter().Serialize(mem, new Foreign());
+			DataObject data = new DataObject();
+			data.SetData(type, mem);
+			Clipboard.SetDataObject(data);
+			Assert.ThrowsAny<Exception>(() => b.ClipboardGet(type));
+			Assert.False(Foreign.Built);
+		}
+
+		[Serializable]
+		private class Foreign
+		{
+			public static bool Built;
+			[OnDeserialized]
+			private void Done(StreamingContext c) { Built = true; }
 		}
 	}
 }

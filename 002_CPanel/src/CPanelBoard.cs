@@ -4,6 +4,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 
@@ -955,11 +956,24 @@ namespace Zalmevio
 				MemoryStream mem = (MemoryStream)iData.GetData(typestr);
 				mem.Position = 0;
 				BinaryFormatter fams = new BinaryFormatter();
+				fams.Binder = new CiItemBinder();
 				CiItem[] cis = (CiItem[])fams.Deserialize(mem);
 				if(cis.Length>0)
 					return cis;
 			}
 			return null;
+		}
+		/// <summary>
+		/// クリップボードから読み込む型をCiItem配列の構成型に限る
+		/// </summary>
+		private class CiItemBinder : SerializationBinder
+		{
+			public override Type BindToType(string assemblyName, string typeName)
+			{
+				foreach(Type type in new Type[]{typeof(CiItem[]),typeof(CiItem),typeof(CiTypes),typeof(Bitmap)})
+					if(type.FullName==typeName)return type;
+				throw new SerializationException(typeName);
+			}
 		}
 		#endregion
 	

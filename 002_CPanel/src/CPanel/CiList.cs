@@ -562,7 +562,7 @@ namespace Zalmevio
 
 			clone = new CiItem();
 
-			clone.bufThumb	= item.bufThumb;		// 96x96サムネイルデータ
+			clone.bufThumb	= (byte[])item.bufThumb.Clone();		// 96x96サムネイルデータ
 			clone.ciType	= item.ciType;			// フィルタータイプ
 			clone.Comment	= item.Comment;			// 備考
 			clone.imgThumb	= item.imgThumb;		// サムネイル画像
@@ -572,7 +572,7 @@ namespace Zalmevio
 			clone.orgHeight	= item.orgHeight;		// 元画像:高さ
 			clone.orgWidth	= item.orgWidth;		// 元画像:幅
 			clone.seqno		= item.seqno;			// SEQNO No.は１から開始[cmn、ag2の並び順]
-			clone.slideMark	= item.slideMark;		// スライドショー識別符号
+			clone.slideMark	= (short[])item.slideMark.Clone();		// スライドショー識別符号
 			clone.sortwkno	= item.sortwkno;		// ソート作業用番号
 			clone.Title		= item.Title;			// ファイル題名
 
@@ -635,7 +635,7 @@ namespace Zalmevio
 			CiItem ci;
 			CiPlayItem cpi;
 			int index;
-			if (itop < iend) {
+			if (itop <= iend) {
 				for (index=itop;index<=iend;index++) {
 					ci = (CiItem)m_cilist[index];
 					if (File.Exists(ci.orgFilename)) {
@@ -829,7 +829,7 @@ namespace Zalmevio
 			int iwalk,ii,jj;
 
 			iwalk = 1;
-			if (ileft >= 0 && iright > ileft) {
+			if (ileft >= 0 && iright >= ileft) {
 				itop[0] = ileft;
 				iend[0] = iright;
 			} else if (ileft >= 0 && iright==-1) {
@@ -874,7 +874,7 @@ namespace Zalmevio
 		/// </summary>
 		public void BuildSeqno() {
 			for (int ii=0;ii<m_cilist.Count;ii++) {
-				((CiItem)m_cilist[ii]).seqno = (ushort)(ii);
+				((CiItem)m_cilist[ii]).seqno = (ushort)(ii+1);
 			}
 			m_bedit = true;
 		}
@@ -1440,7 +1440,7 @@ namespace Zalmevio
 			br.Close();
 			fs.Close();
 
-			if (bytes[0] != 'E' || bytes[1] != 'X') {
+			if (bytes.Length < 132 || bytes[0] != 'E' || bytes[1] != 'X') {
 				return (-2);
 			}
 			ip = 2;
@@ -1449,6 +1449,9 @@ namespace Zalmevio
 			ip += 2;
 			m_flgver = (int)(BitConverter.ToInt16(bytes,ip));
 			ip += 2;
+			if (bytes.Length < 132 + 8192*imax) {
+				return (-2);		// エントリ数に足りない
+			}
 
 			ip = 132;
 			for (int ii=0;ii<imax;ii+=1) {
@@ -1582,7 +1585,8 @@ namespace Zalmevio
 				bytes = BitConverter.GetBytes(dummysiz);	
 				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnでは先頭が1文字なのでダミーで増量する(SOH2バイト、8192byte)
 				ip += 2;
-				Encoding.GetEncoding(932).GetBytes(ci.orgFilename,0,ci.orgFilename.Length,ant,ip);
+				bytes = Encoding.GetEncoding(932).GetBytes(ci.orgFilename);
+				Buffer.BlockCopy(bytes,0,ant,ip,Math.Min(bytes.Length,255));	// 終端NULLを残す
 				ip += 256;
 				bytes = BitConverter.GetBytes((UInt32)(ci.lenThumb));		
 				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// Thumblength
@@ -1604,7 +1608,8 @@ namespace Zalmevio
 				ip += 2;	// 待ちフレーム数
 				Buffer.BlockCopy(ci.bufThumb,0,ant,ip,7168);	
 				ip += 7168;
-				Encoding.GetEncoding(932).GetBytes(ci.Comment,0,ci.Comment.Length,ant,ip);	// コメント
+				bytes = Encoding.GetEncoding(932).GetBytes(ci.Comment);
+				Buffer.BlockCopy(bytes,0,ant,ip,Math.Min(bytes.Length,245));	// コメント(終端NULLを残す)
 				ip += 246;
 				bytes = BitConverter.GetBytes(ci.seqno);	
 				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnではSOH=NULL? -> seqnoに充当
