@@ -304,7 +304,10 @@ namespace Zalmevio
 		{
 			public static bool Built;
 			[OnDeserialized]
-			private void Done(StreamingContext c) { Built = true; }
+			private void Done(StreamingContext c)
+			{
+				Built = true;
+			}
 		}
 	}
 }
