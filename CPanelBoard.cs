@@ -934,8 +934,8 @@ namespace Zalmevio
 		{
 			if(cis==null)return;
 			MemoryStream mem = new MemoryStream();
-			BinaryFormatter fams = new BinaryFormatter();
-			fams.Serialize(mem,cis);
+			BinaryFormatter formatter = new BinaryFormatter();
+			formatter.Serialize(mem,cis);
 			DataObject data = new DataObject();
 			data.SetData(typestr,mem);
 			Clipboard.SetDataObject(data);
@@ -955,9 +955,9 @@ namespace Zalmevio
 			{
 				MemoryStream mem = (MemoryStream)iData.GetData(typestr);
 				mem.Position = 0;
-				BinaryFormatter fams = new BinaryFormatter();
-				fams.Binder = new CiItemBinder();
-				CiItem[] cis = (CiItem[])fams.Deserialize(mem);
+				BinaryFormatter formatter = new BinaryFormatter();
+				formatter.Binder = new CiItemBinder();
+				CiItem[] cis = (CiItem[])formatter.Deserialize(mem);
 				if(cis.Length>0)
 					return cis;
 			}

@@ -1488,7 +1488,7 @@ namespace Zalmevio
 		public int SaveCmn(string cmnfile) {
 			int bufsiz = 132*1 + 8192*m_cilist.Count;		// 1度に書き出すのでバッファを確保
 
-			byte[] ant = new byte[bufsiz];
+			byte[] buf = new byte[bufsiz];
 			byte[] bytes;
 			uint value;
 			int ip;
@@ -1496,85 +1496,85 @@ namespace Zalmevio
 			// Common 
 			m_flgver = 4;
 
-			ant[0]=(byte)'E'; ant[1]=(byte)'X';
+			buf[0]=(byte)'E'; buf[1]=(byte)'X';
 			ip = 2;
 			bytes = BitConverter.GetBytes((ushort)(m_cilist.Count));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// cmnエントリ内件数
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// cmnエントリ内件数
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_flgver));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// バージョンレベル
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// バージョンレベル
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_cx));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// 画面同時表示配置 X軸数
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// 画面同時表示配置 X軸数
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_cy));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// 画面同時表示配置 Y軸数
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// 画面同時表示配置 Y軸数
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideAuto));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー自動調整
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー自動調整
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideLoop));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー繰り返し
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー繰り返し
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideCursor));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショーカーソル表示
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショーカーソル表示
 			ip += 2;
 			bytes = BitConverter.GetBytes(m_slParam.SlideHoldmsec);
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショーホールド時間
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショーホールド時間
 			ip += 4;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideMarkmode));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー共用時の表示モード
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー共用時の表示モード
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideCenter));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示センタリング
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示センタリング
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideClear));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示クリアー型
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示クリアー型
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideEffect));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示エフェクト
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示エフェクト
 			ip += 2;
 			ip += 2;	// reserved[0]
 			value = (uint)((m_slParam.SlideWinsize.Width << 16) + m_slParam.SlideWinsize.Height);
 			bytes = BitConverter.GetBytes(value);
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示ウインドウサイズ
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示ウインドウサイズ
 			ip += 4;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideWinpos.X));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示ウインドウ座標
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示ウインドウ座標
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideWinpos.Y));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示ウインドウ座標
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示ウインドウ座標
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_slParam.SlideZoom));
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示ズーム率
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示ズーム率
 			ip += 2;
 
             // 2003/10 ↓
             bytes = BitConverter.GetBytes((ushort)(m_slParam.SlScreenChangeUse));
-            Buffer.BlockCopy(bytes, 0, ant, ip, bytes.Length);				// スライドショー画面解像度変更(YES/NO)
+            Buffer.BlockCopy(bytes, 0, buf, ip, bytes.Length);				// スライドショー画面解像度変更(YES/NO)
             ip += 2;
             bytes = BitConverter.GetBytes((ushort)(m_slParam.SlScreenChangeWidth));
-            Buffer.BlockCopy(bytes, 0, ant, ip, bytes.Length);				// スライドショー画面幅
+            Buffer.BlockCopy(bytes, 0, buf, ip, bytes.Length);				// スライドショー画面幅
             ip += 2;
             bytes = BitConverter.GetBytes((ushort)(m_slParam.SlScreenChangeHeight));
-            Buffer.BlockCopy(bytes, 0, ant, ip, bytes.Length);				// スライドショー画面高
+            Buffer.BlockCopy(bytes, 0, buf, ip, bytes.Length);				// スライドショー画面高
             ip += 2;
             bytes = BitConverter.GetBytes((ushort)(m_slParam.SlScreenChangeBpp));
-            Buffer.BlockCopy(bytes, 0, ant, ip, bytes.Length);				// スライドショー色数
+            Buffer.BlockCopy(bytes, 0, buf, ip, bytes.Length);				// スライドショー色数
             ip += 2;
             bytes = BitConverter.GetBytes((ushort)(m_slParam.SlScreenChangeFreq));
-            Buffer.BlockCopy(bytes, 0, ant, ip, bytes.Length);				// スライドショー周波数
+            Buffer.BlockCopy(bytes, 0, buf, ip, bytes.Length);				// スライドショー周波数
             ip += 2;
             // 2003/10 ↑
 
 			bytes = BitConverter.GetBytes(m_slParam.SlideGamma);	
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// スライドショー表示ガンマ値
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// スライドショー表示ガンマ値
 			ip += 8;
 			bytes = BitConverter.GetBytes((ushort)(m_useIaudio));		
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// 内蔵AUDIOデバイスを使用(0/1)
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// 内蔵AUDIOデバイスを使用(0/1)
 			ip += 2;
 			bytes = BitConverter.GetBytes((ushort)(m_useIvideo));		
-			Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);				// 内蔵VIDEOアクセラレータを使用(0/1)  2004/12追加
+			Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);				// 内蔵VIDEOアクセラレータを使用(0/1)  2004/12追加
 			ip += 2;
 			ip = 132;
 
@@ -1583,42 +1583,42 @@ namespace Zalmevio
 				CiItem ci = (CiItem)m_cilist[ii];
 
 				bytes = BitConverter.GetBytes(dummysiz);	
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnでは先頭が1文字なのでダミーで増量する(SOH2バイト、8192byte)
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnでは先頭が1文字なのでダミーで増量する(SOH2バイト、8192byte)
 				ip += 2;
 				bytes = Encoding.GetEncoding(932).GetBytes(ci.orgFilename);
-				Buffer.BlockCopy(bytes,0,ant,ip,Math.Min(bytes.Length,255));	// 終端NULLを残す
+				Buffer.BlockCopy(bytes,0,buf,ip,Math.Min(bytes.Length,255));	// 終端NULLを残す
 				ip += 256;
 				bytes = BitConverter.GetBytes((UInt32)(ci.lenThumb));		
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// Thumblength
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// Thumblength
 				ip += 4;
 				ip += 4;	// キャッシュファイル数
 				bytes = BitConverter.GetBytes(ci.slideMark[0]);	
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnではif->WORD 旧仕様
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnではif->WORD 旧仕様
 				ip += 2;	// if
 				ip += 2;	// 使用可能フラグ
 				ip += 2;	// 使用変更フラグ
 				bytes = BitConverter.GetBytes(ci.orgWidth);		
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnではエフェクト数 -> 一時的に orgWidthに充当
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnではエフェクト数 -> 一時的に orgWidthに充当
 				ip += 2;	// 使用エフェクト数
 				bytes = BitConverter.GetBytes(ci.orgHeight);		
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnではフェードフレーム数 -> orgHeightに充当
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnではフェードフレーム数 -> orgHeightに充当
 				ip += 2;	// フェードフレーム数
 				bytes = BitConverter.GetBytes(ci.orgBpp);		
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnでは待ちフレーム数 -> orgBppに充当
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnでは待ちフレーム数 -> orgBppに充当
 				ip += 2;	// 待ちフレーム数
-				Buffer.BlockCopy(ci.bufThumb,0,ant,ip,7168);	
+				Buffer.BlockCopy(ci.bufThumb,0,buf,ip,7168);	
 				ip += 7168;
 				bytes = Encoding.GetEncoding(932).GetBytes(ci.Comment);
-				Buffer.BlockCopy(bytes,0,ant,ip,Math.Min(bytes.Length,245));	// コメント(終端NULLを残す)
+				Buffer.BlockCopy(bytes,0,buf,ip,Math.Min(bytes.Length,245));	// コメント(終端NULLを残す)
 				ip += 246;
 				bytes = BitConverter.GetBytes(ci.seqno);	
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnではSOH=NULL? -> seqnoに充当
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnではSOH=NULL? -> seqnoに充当
 				ip += 2;	// SOH=NULL?
 				bytes = BitConverter.GetBytes(ci.slideMark[1]);		
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnでは反転フラグ -> slideMark[1]に充当
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnでは反転フラグ -> slideMark[1]に充当
 				ip += 2;
 				bytes = BitConverter.GetBytes(ci.slideMark[2]);		
-				Buffer.BlockCopy(bytes,0,ant,ip,bytes.Length);			// .cmnでは上下左右フラグ -> slideMark[2]に充当
+				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnでは上下左右フラグ -> slideMark[2]に充当
 				ip += 2;
 				ip += 494;	// 内部未使用
 			}
@@ -1626,7 +1626,7 @@ namespace Zalmevio
 			// dataをファイルに出力し、メモリを解放する
 			FileStream fs = new FileStream(cmnfile, FileMode.Create, FileAccess.Write);
 			BinaryWriter bw = new BinaryWriter(fs);
-			bw.Write(ant,0,bufsiz);
+			bw.Write(buf,0,bufsiz);
 			bw.Close();
 			fs.Close();
 			m_bedit = false;

@@ -274,14 +274,14 @@ namespace Zalmevio
 		public static int f7ImageAdd24(Bitmap bmd, Point ptd,
 			Bitmap bms, Point pts, Size sizex)
 		{
-			BitmapData bmdd = bms.LockBits(new Rectangle(0, 0, bms.Width, bms.Height), ImageLockMode.ReadOnly, bms.PixelFormat);
-			BitmapData bmdds = bmd.LockBits(new Rectangle(0, 0, bmd.Width, bmd.Height), ImageLockMode.ReadWrite, bmd.PixelFormat);
+			BitmapData bmds = bms.LockBits(new Rectangle(0, 0, bms.Width, bms.Height), ImageLockMode.ReadOnly, bms.PixelFormat);
+			BitmapData bmdd = bmd.LockBits(new Rectangle(0, 0, bmd.Width, bmd.Height), ImageLockMode.ReadWrite, bmd.PixelFormat);
 
-			int len=CiLib_Add24(bmdds.Scan0, bmdds.Stride, bmd.Size, ptd,
-					bmdd.Scan0, bmdd.Stride, bms.Size, pts, sizex);
+			int len=CiLib_Add24(bmdd.Scan0, bmdd.Stride, bmd.Size, ptd,
+					bmds.Scan0, bmds.Stride, bms.Size, pts, sizex);
 
-			bms.UnlockBits(bmdd);
-			bmd.UnlockBits(bmdds);
+			bms.UnlockBits(bmds);
+			bmd.UnlockBits(bmdd);
 
 			return len;
 		}
@@ -303,20 +303,20 @@ namespace Zalmevio
 
 		public static int GetID3TAG(string fnm, out ID3TagStruct id3tag)
 		{
-			StringBuilder sb1 = new StringBuilder(30 + 1);
-			StringBuilder sb2 = new StringBuilder(30 + 1);
-			StringBuilder sb3 = new StringBuilder(30 + 1);
-			StringBuilder sb4 = new StringBuilder(30 + 1);
-			StringBuilder sb5 = new StringBuilder(4 + 1);
+			StringBuilder sbTitle = new StringBuilder(30 + 1);
+			StringBuilder sbArtist = new StringBuilder(30 + 1);
+			StringBuilder sbAlbum = new StringBuilder(30 + 1);
+			StringBuilder sbComment = new StringBuilder(30 + 1);
+			StringBuilder sbYear = new StringBuilder(4 + 1);
 			int genre = 0;
-			int r = CiLib_GetID3Tag(fnm, sb1, sb2, sb3, sb4, sb5, ref genre);
+			int r = CiLib_GetID3Tag(fnm, sbTitle, sbArtist, sbAlbum, sbComment, sbYear, ref genre);
 			if (r == 1)
 			{
-				id3tag.title = sb1.ToString().Trim();
-				id3tag.artist = sb2.ToString().Trim();
-				id3tag.album = sb3.ToString().Trim();
-				id3tag.comment = sb4.ToString().Trim();
-				id3tag.year = sb5.ToString().Trim();
+				id3tag.title = sbTitle.ToString().Trim();
+				id3tag.artist = sbArtist.ToString().Trim();
+				id3tag.album = sbAlbum.ToString().Trim();
+				id3tag.comment = sbComment.ToString().Trim();
+				id3tag.year = sbYear.ToString().Trim();
 				id3tag.genre = genre;
 			}
 			else

@@ -20,7 +20,7 @@ namespace Zalmevio
         private static extern Int32 MessageBeep(UInt32 n);
 
         [DllImport("user32.dll")]
-        public static extern Int16 GetAsyncKeyState(int vertkey);
+        public static extern Int16 GetAsyncKeyState(int vkey);
 
         [DllImport("kernel32.dll")]
         private static extern Int32 GetPrivateProfileInt(
