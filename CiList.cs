@@ -792,7 +792,7 @@ namespace Zalmevio
 			int iwidth = -1;
 			for (int ii=0;ii<m_cilist.Count;ii++) {
 				ci = (CiItem)m_cilist[ii];
-				if ((int)ci.ciType >= 1 && (int)ci.ciType <= 9) {
+				if (ci.ciType >= CiTypes.FF_IMAGE_MIN && ci.ciType <= CiTypes.FF_IMAGE_MAX) {
 					if (ci.orgWidth > iwidth) {
 						iwidth = ci.orgWidth;
 					}
@@ -809,7 +809,7 @@ namespace Zalmevio
 			int iheight = -1;
 			for (int ii=0;ii<m_cilist.Count;ii++) {
 				ci = (CiItem)m_cilist[ii];
-				if ((int)ci.ciType >= 1 && (int)ci.ciType <= 9) {
+				if (ci.ciType >= CiTypes.FF_IMAGE_MIN && ci.ciType <= CiTypes.FF_IMAGE_MAX) {
 					if (ci.orgHeight > iheight) {
 						iheight = ci.orgHeight;
 					}
@@ -847,7 +847,7 @@ namespace Zalmevio
 			for (jj=0;jj<iwalk;jj++) {
 				for (ii=itop[jj];ii<=iend[jj];ii+=1) {
 					ci = (CiItem)m_cilist[ii];
-					if ((int)ci.ciType >= 1 && (int)ci.ciType <= 9) {
+					if (ci.ciType >= CiTypes.FF_IMAGE_MIN && ci.ciType <= CiTypes.FF_IMAGE_MAX) {
 						if (mkmode == 1) {		// スライド
 							if (ci.slideMark[iplane] == 0) {
 								continue;
@@ -1065,7 +1065,7 @@ namespace Zalmevio
 			CiItem ci;
 			for (int ii=0;ii<m_cilist.Count;ii++) {
 				ci = (CiItem)m_cilist[ii];
-				if ((int)ci.ciType >= 1 && (int)ci.ciType <= 9) {
+				if (ci.ciType >= CiTypes.FF_IMAGE_MIN && ci.ciType <= CiTypes.FF_IMAGE_MAX) {
 					return (ci.orgFilename);
 				}
 			}
@@ -1222,7 +1222,7 @@ namespace Zalmevio
 				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,out orgbpp);
 				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
-				IntPtr hbuf = Marshal.AllocHGlobal(7168);
+				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				Bitmap bmp = (Bitmap)srcimg;
 				BitmapData srcdata = bmp.LockBits(new Rectangle(0,0,srcimg.Width,srcimg.Height),ImageLockMode.ReadOnly,srcimg.PixelFormat);
 				IntPtr hbmp = CiLib_CreateThumb2(srcdata.Scan0,srcdata.Stride,srcimg.Width,srcimg.Height,hbuf,ref thumblength);
@@ -1243,11 +1243,11 @@ namespace Zalmevio
 			}
 
 			// サムネイル生成元が画像の場合
-			if ((int)citype >= 1 && (int)citype <= 9) {
+			if (citype >= CiTypes.FF_IMAGE_MIN && citype <= CiTypes.FF_IMAGE_MAX) {
 				int width = 0,height = 0,bpp = 0;
 				thumblength = 0;
 
-				IntPtr hbuf = Marshal.AllocHGlobal(7168);
+				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				IntPtr hbmp = CiLib_CreateThumb(ci.orgFilename,(int)citype,ref width,ref height,ref bpp,hbuf,ref thumblength);
 				if (hbmp != IntPtr.Zero) {
 					ci.imgThumb = Bitmap.FromHbitmap(hbmp);				// サムネイル用のイメージ
@@ -1287,7 +1287,7 @@ namespace Zalmevio
 				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(xcgfile,out orgbpp);
 				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
-				IntPtr hbuf = Marshal.AllocHGlobal(7168);
+				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				Bitmap bmp = (Bitmap)srcimg;
 				BitmapData srcdata = bmp.LockBits(new Rectangle(0,0,srcimg.Width,srcimg.Height),ImageLockMode.ReadOnly,srcimg.PixelFormat);
 				IntPtr hbmp = CiLib_CreateThumb2(srcdata.Scan0,srcdata.Stride,srcimg.Width,srcimg.Height,hbuf,ref thumblength);
@@ -1310,11 +1310,11 @@ namespace Zalmevio
 			}
 
 			// サムネイル生成元が画像の場合
-			if ((int)citype >= 1 && (int)citype <= 9) {
+			if (citype >= CiTypes.FF_IMAGE_MIN && citype <= CiTypes.FF_IMAGE_MAX) {
 				int width = 0,height = 0,bpp = 0;
 				thumblength = 0;
 
-				IntPtr hbuf = Marshal.AllocHGlobal(7168);
+				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				IntPtr hbmp = CiLib_CreateThumb(xcgfile,(int)citype,ref width,ref height,ref bpp,hbuf,ref thumblength);
 				if (hbmp != IntPtr.Zero) {
 					ci.imgThumb = Bitmap.FromHbitmap(hbmp);				// サムネイル用のイメージ
@@ -1352,7 +1352,7 @@ namespace Zalmevio
 				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,out orgbpp);
 				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
-				IntPtr hbuf = Marshal.AllocHGlobal(7168);
+				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				Bitmap bmp = (Bitmap)srcimg;
 				BitmapData srcdata = bmp.LockBits(new Rectangle(0,0,srcimg.Width,srcimg.Height),ImageLockMode.ReadOnly,srcimg.PixelFormat);
 				IntPtr hbmp = CiLib_CreateThumb2(srcdata.Scan0,srcdata.Stride,srcimg.Width,srcimg.Height,hbuf,ref thumblength);
@@ -1378,10 +1378,10 @@ namespace Zalmevio
 			}
 
 			// サムネイル生成元が画像の場合
-			if ((int)ci.ciType >= 1 && (int)ci.ciType <= 9) {
+			if (ci.ciType >= CiTypes.FF_IMAGE_MIN && ci.ciType <= CiTypes.FF_IMAGE_MAX) {
 				int width = 0,height = 0,bpp = 0,thumblength = 0;
 
-				IntPtr hbuf = Marshal.AllocHGlobal(7168);
+				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				IntPtr hbmp = CiLib_CreateThumb(ci.orgFilename,(int)ci.ciType,ref width,ref height,ref bpp,hbuf,ref thumblength);
 				if (hbmp != IntPtr.Zero) {
 					ci.imgThumb = Bitmap.FromHbitmap(hbmp);
@@ -1470,8 +1470,8 @@ namespace Zalmevio
 				ip += 2;	// 使用エフェクト数
 				ip += 2;	// フェードフレーム数
 				ip += 2;	// 待ちフレーム数
-				ip += 7168;	// サムネイルイメージ			
-				ip += 246;	// 設定情報
+				ip += (int)CiConst.MAX_THUMBLEN;	// サムネイルイメージ			
+				ip += (int)CiConst.MAX_COMMENTLEN;	// 設定情報
 				ip += 2;	// SOH=NULL? 
 				ip += 2;	// 反転フラグ
 				ip += 2;	// 上下左右フラグ
@@ -1606,11 +1606,11 @@ namespace Zalmevio
 				bytes = BitConverter.GetBytes(ci.orgBpp);		
 				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnでは待ちフレーム数 -> orgBppに充当
 				ip += 2;	// 待ちフレーム数
-				Buffer.BlockCopy(ci.bufThumb,0,buf,ip,7168);	
-				ip += 7168;
+				Buffer.BlockCopy(ci.bufThumb,0,buf,ip,(int)CiConst.MAX_THUMBLEN);	
+				ip += (int)CiConst.MAX_THUMBLEN;
 				bytes = Encoding.GetEncoding(932).GetBytes(ci.Comment);
-				Buffer.BlockCopy(bytes,0,buf,ip,Math.Min(bytes.Length,245));	// コメント(終端NULLを残す)
-				ip += 246;
+				Buffer.BlockCopy(bytes,0,buf,ip,Math.Min(bytes.Length,(int)CiConst.MAX_COMMENTLEN-1));	// コメント(終端NULLを残す)
+				ip += (int)CiConst.MAX_COMMENTLEN;
 				bytes = BitConverter.GetBytes(ci.seqno);	
 				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// .cmnではSOH=NULL? -> seqnoに充当
 				ip += 2;	// SOH=NULL?
