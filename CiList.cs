@@ -1220,7 +1220,7 @@ namespace Zalmevio
 				thumblength = 0;
 				int orgbpp = 0;
 				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,out orgbpp);
-				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
+				srcimg.RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
 				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				Bitmap bmp = (Bitmap)srcimg;
@@ -1285,7 +1285,7 @@ namespace Zalmevio
 				thumblength = 0;
 				int orgbpp = 0;
 				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(xcgfile,out orgbpp);
-				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
+				srcimg.RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
 				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				Bitmap bmp = (Bitmap)srcimg;
@@ -1350,7 +1350,7 @@ namespace Zalmevio
 				int orgbpp = 0;
 
 				Image srcimg = CsCiLib32.f7ImageReadForce24bpp(ci.orgFilename,out orgbpp);
-				((Bitmap)srcimg).RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
+				srcimg.RotateFlip(RotateFlipType.RotateNoneFlipY);			// 上下表示するため
 	
 				IntPtr hbuf = Marshal.AllocHGlobal((int)CiConst.MAX_THUMBLEN);
 				Bitmap bmp = (Bitmap)srcimg;
@@ -1447,7 +1447,7 @@ namespace Zalmevio
 			ushort imax;
 			imax = (ushort)BitConverter.ToInt16(bytes,ip);		// cmnエントリ内件数
 			ip += 2;
-			m_flgver = (int)(BitConverter.ToInt16(bytes,ip));
+			m_flgver = BitConverter.ToInt16(bytes,ip);
 			ip += 2;
 			if (bytes.Length < 132 + 8192*imax) {
 				return (-2);		// エントリ数に足りない
@@ -1588,7 +1588,7 @@ namespace Zalmevio
 				bytes = Encoding.GetEncoding(932).GetBytes(ci.orgFilename);
 				Buffer.BlockCopy(bytes,0,buf,ip,Math.Min(bytes.Length,255));	// 終端NULLを残す
 				ip += 256;
-				bytes = BitConverter.GetBytes((UInt32)(ci.lenThumb));		
+				bytes = BitConverter.GetBytes(ci.lenThumb);		
 				Buffer.BlockCopy(bytes,0,buf,ip,bytes.Length);			// Thumblength
 				ip += 4;
 				ip += 4;	// キャッシュファイル数

@@ -102,7 +102,7 @@ namespace Zalmevio
 			bm.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			CiLib_FreeHbuffer(hdib);
 
-			return (Image)bm;
+			return bm;
 		}
 
 		public static Image f7RgbRead(string fnm, int citype)
@@ -123,7 +123,7 @@ namespace Zalmevio
 			bm.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			CiLib_FreeHbuffer(hdib);
 
-			return (Image)bm;
+			return bm;
 		}
 
 		public static Image f7ImageRead(string fnm)
@@ -211,7 +211,7 @@ namespace Zalmevio
 			bms.UnlockBits(bmds);
 			bmd.UnlockBits(bmdd);
 
-			return (Image)bmd;
+			return bmd;
 		}
 
 		public static Bitmap f7ImageZoom24(Bitmap bms, Size sized)
@@ -333,9 +333,8 @@ namespace Zalmevio
 
 		public static bool SetID3TAG(string fnm, ID3TagStruct id3)
 		{
-			bool r = CiLib_SetID3Tag(fnm, id3.title, id3.artist, id3.album,
+			return CiLib_SetID3Tag(fnm, id3.title, id3.artist, id3.album,
 										id3.comment, id3.year, id3.genre);
-			return r;
 		}
 	}
 

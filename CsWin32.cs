@@ -92,8 +92,7 @@ namespace Zalmevio
         public static void CsWriteProfile(string section, string keyname,
 			Int32 setval, string profile)
         {
-            string tmp = setval.ToString();
-            WritePrivateProfileString(section, keyname, tmp, profile);
+            WritePrivateProfileString(section, keyname, setval.ToString(), profile);
         }
         public static void CsWriteProfile(string section, string keyname,
 			string setval, string profile)
@@ -112,19 +111,13 @@ namespace Zalmevio
         }
         public static Int32 CsStrlen(string s)
         {
-            Int32 len;
-            byte[] arTmp;
-            arTmp = ( Encoding.GetEncoding(932).GetBytes(s));
-            len = arTmp.Length;
-            return len;
+            return Encoding.GetEncoding(932).GetBytes(s).Length;
         }
         public static Int32 atoi(string sval)
         {
             if (sval.Length== 0)
                 return 0;
-            Int32 n;
-            n = Convert.ToInt32(sval);
-            return n;
+            return Convert.ToInt32(sval);
         }
     }
 
