@@ -414,9 +414,9 @@ namespace Zalmevio
 				case ".cmn":
 					return (CiTypes.FF_CAT);
 				case ".jpg":
-					return (CiTypes.FF_IMAGE_MIN);
+					return (CiTypes.FF_JPG);
 				case ".jpeg":
-					return (CiTypes.FF_IMAGE_MIN);
+					return (CiTypes.FF_JPG);
 				case ".bmp":
 					return (CiTypes.FF_DIB);
 				case ".tga":
@@ -434,7 +434,7 @@ namespace Zalmevio
 				case ".png":
 					return (CiTypes.FF_PNG);
 				case ".mid":
-					return (CiTypes.FF_MCI);
+					return (CiTypes.FF_MIDI);
 				case ".wav":
 					return (CiTypes.FF_WAVE);
 				case ".ram":
@@ -448,7 +448,7 @@ namespace Zalmevio
 				case ".wma":
 					return (CiTypes.FF_WMA);
 				case ".avi":
-					return (CiTypes.FF_EXT_MOVIE);
+					return (CiTypes.FF_AVI);
 				case ".mpg":
 					return (CiTypes.FF_MPG);
 				case ".mpeg":
@@ -1136,13 +1136,13 @@ namespace Zalmevio
 				case CiTypes.FF_CAT:
 					return (imglistDefault.Images[1]);
 
-				case CiTypes.FF_MCI:
+				case CiTypes.FF_MIDI:
 					return (imglistDefault.Images[2]);
 
 				case CiTypes.FF_WAVE:
 					return (imglistDefault.Images[4]);
 
-				case CiTypes.FF_EXT_SOUND:
+				case CiTypes.FF_AIFF:
 					return (imglistDefault.Images[6]);
 
 				case CiTypes.FF_RAM:
@@ -1160,7 +1160,7 @@ namespace Zalmevio
 				case CiTypes.FF_WMA:
 					return (imglistDefault.Images[11]);
 
-				case CiTypes.FF_EXT_MOVIE:
+				case CiTypes.FF_AVI:
 					return (imglistDefault.Images[12]);
 
 				case CiTypes.FF_MPG:
@@ -1193,7 +1193,7 @@ namespace Zalmevio
 		public Image GetPlayingThumb(CiTypes citype)
 		{
 			switch (citype) {
-				case CiTypes.FF_MCI:
+				case CiTypes.FF_MIDI:
 					return (imglistDefault.Images[3]);
 
 				case CiTypes.FF_WAVE:

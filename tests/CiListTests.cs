@@ -49,7 +49,7 @@ namespace Zalmevio
 			Assert.Equal("set.cmn", cat.Title);
 			Assert.Equal("set", cat.Comment);
 			Assert.Equal(new Size(96, 96), cat.imgThumb.Size);
-			Assert.Equal(CiTypes.FF_MCI, list.Item(2).ciType);
+			Assert.Equal(CiTypes.FF_MIDI, list.Item(2).ciType);
 			Assert.True(list.Changed);
 			list.Insert(0, new CiItem("x.jpg"));
 			Assert.Equal(4, list.Count);
